@@ -5,8 +5,6 @@ using Grasshopper.Kernel.Types;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
-using SelneRa.Tunnel_Shield.Arrow.Model;
-using SelneRa.Tunnel_Shield.Arrow.Parameters;
 using Path = Grasshopper.Kernel.Data.GH_Path;
 
 
