@@ -49,7 +49,7 @@ namespace ExcelDataReader
                         continue;
                     }
                     var values = new object[reader.FieldCount];
-                    reader.GetValues(values);
+                    for (int i = 0; i < values.Length; i++) values[i] = reader.GetValue(i);
                     table.Rows.Add(values);
                 }
                 dataSet.Tables.Add(table);
