@@ -135,7 +135,7 @@ namespace SelneRa.Example
         {
             if (item is bool b) return b ? "true" : "false";
             if (item is IDictionary dictionary)
-                return string.Join(", ", dictionary.Cast<DictionaryEntry>().Select(e => $"{e.Key}: {Text(e.Value)}"));
+                return string.Join(", ", dictionary.Keys.Cast<object>().Select(k => $"{k}: {Text(dictionary[k])}"));
             return Convert.ToString(item, CultureInfo.InvariantCulture);
         }
 
