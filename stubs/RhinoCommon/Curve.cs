@@ -111,10 +111,15 @@ namespace Rhino.Geometry
             }
 
             const int steps = 256;
-            double length = GetLength(), step = length / steps, bestT = 0;
-            for (int i = 0; i <= steps; i++)
+            double length = GetLength(), step = length / steps, bestT = 0, bestGap = Gap(0);
+            for (int i = 1; i <= steps; i++)
             {
-                if (Gap(i * step) < Gap(bestT)) bestT = i * step;
+                double gap = Gap(i * step);
+                if (gap < bestGap)
+                {
+                    bestGap = gap;
+                    bestT = i * step;
+                }
             }
 
             double lo = Math.Max(0, bestT - step), hi = Math.Min(length, bestT + step);
