@@ -30,9 +30,9 @@ namespace SelneRa.Tests
         /// </summary>
         private static double BendRadius(Curve c)
         {
-            Vector3d ab = c.PointAtNormalizedLength(0.5) - c.PointAtStart, ac = c.PointAtEnd - c.PointAtStart;
-            Vector3d bc = ac - ab;
-            return ab.Length * bc.Length * ac.Length / (2 * Vector3d.CrossProduct(ab, ac).Length);
+            var m = c.PointAtNormalizedLength(0.5);
+            double a = m.DistanceTo(c.PointAtEnd), b = c.PointAtEnd.DistanceTo(c.PointAtStart), d = c.PointAtStart.DistanceTo(m);
+            return a * b * d / Math.Sqrt((a + b + d) * (b + d - a) * (a + d - b) * (a + b - d));
         }
 
         [Fact]

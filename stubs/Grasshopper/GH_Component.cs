@@ -194,7 +194,7 @@ namespace Grasshopper.Kernel
 
         private protected int Add(string kind, string name, string nickname, string description, GH_ParamAccess access, params object[] defaults)
         {
-            _parameters.Add(new GH_Param(kind, name, nickname, description, access, defaults));
+            _parameters.Add(new GH_Param(kind, name, nickname, access, defaults));
             return _parameters.Count - 1;
         }
 

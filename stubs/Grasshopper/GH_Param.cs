@@ -12,12 +12,11 @@ namespace Grasshopper.Kernel.Parameters
     /// </summary>
     public class GH_Param
     {
-        internal GH_Param(string kind, string name, string nickname, string description, GH_ParamAccess access, object[] defaults)
+        internal GH_Param(string kind, string name, string nickname, GH_ParamAccess access, object[] defaults)
         {
             Kind = kind;
             Name = name;
             NickName = nickname;
-            Description = description;
             Access = access;
             Defaults = defaults.ToList();
         }
@@ -29,7 +28,6 @@ namespace Grasshopper.Kernel.Parameters
         public string Kind { get; }
         public string Name { get; }
         public string NickName { get; }
-        public string Description { get; }
         public GH_ParamAccess Access { get; }
         public List<object> Defaults { get; }
         public List<object> Data { get; } = new List<object>();

@@ -13,7 +13,6 @@ namespace Rhino.Geometry
 
     public enum PipeCapMode
     {
-        None,
         Flat
     }
 

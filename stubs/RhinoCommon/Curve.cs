@@ -9,7 +9,6 @@ namespace Rhino.Geometry
 {
     public enum CurveOffsetCornerStyle
     {
-        None,
         Sharp
     }
 
@@ -24,7 +23,7 @@ namespace Rhino.Geometry
 
         internal Curve(IEnumerable<Piece> pieces) => Pieces = pieces.ToList();
 
-        public bool IsClosed => Pieces.Count > 0 && PointAtStart.DistanceTo(PointAtEnd) < Tolerance;
+        internal bool IsClosed => Pieces.Count > 0 && PointAtStart.DistanceTo(PointAtEnd) < Tolerance;
         public Point3d PointAtStart => Pieces[0].PointAt(0);
         public Point3d PointAtEnd => Pieces[Pieces.Count - 1].PointAt(Pieces[Pieces.Count - 1].Length);
         public Vector3d TangentAtStart => Pieces[0].TangentAt(0);
@@ -49,7 +48,7 @@ namespace Rhino.Geometry
             throw new InvalidOperationException("The curve has no pieces.");
         }
 
-        public Point3d PointAt(double t) => Locate(t, out double s).PointAt(s);
+        internal Point3d PointAt(double t) => Locate(t, out double s).PointAt(s);
 
         public Vector3d TangentAt(double t) => Locate(t, out double s).TangentAt(s);
 

@@ -28,8 +28,8 @@ namespace Rhino.Geometry
             To = start + direction * length;
         }
 
-        public Point3d From { get; set; }
-        public Point3d To { get; set; }
+        public Point3d From { get; }
+        public Point3d To { get; }
 
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(new[] { new LinePiece(From, To) });
     }

@@ -47,11 +47,11 @@ namespace Rhino.Geometry
             Z = z;
         }
 
-        public static Vector3d XAxis => new Vector3d(1, 0, 0);
-        public static Vector3d YAxis => new Vector3d(0, 1, 0);
-        public static Vector3d ZAxis => new Vector3d(0, 0, 1);
+        internal static Vector3d XAxis => new Vector3d(1, 0, 0);
+        internal static Vector3d YAxis => new Vector3d(0, 1, 0);
+        internal static Vector3d ZAxis => new Vector3d(0, 0, 1);
 
-        public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+        internal double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
         /// <summary>
         /// Scales the vector to length 1; false, and unchanged, for a zero vector.
@@ -79,7 +79,7 @@ namespace Rhino.Geometry
             return Math.Acos(Math.Max(-1.0, Math.Min(1.0, cos)));
         }
 
-        public static Vector3d CrossProduct(Vector3d a, Vector3d b) =>
+        internal static Vector3d CrossProduct(Vector3d a, Vector3d b) =>
             new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
@@ -178,8 +178,6 @@ namespace Rhino.Geometry
         private Transform(double[] m) => _m = m;
 
         private double this[int row, int col] => _m == null ? 0 : _m[row * 4 + col];
-
-        public static Transform Identity => new Transform(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
 
         public static Transform Translation(Vector3d motion) => new Transform(new double[]
             { 1, 0, 0, motion.X, 0, 1, 0, motion.Y, 0, 0, 1, motion.Z, 0, 0, 0, 1 });
