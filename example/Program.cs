@@ -26,16 +26,16 @@ namespace SelneRa.Example
             var plugin = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelneRa.dll"));
             var components = plugin.GetTypes()
                 .Where(t => typeof(GH_Component).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
+                .Select(Create)
                 .ToList();
             if (args.Length == 0)
             {
                 var info = (GH_AssemblyInfo)Activator.CreateInstance(plugin.GetTypes().First(t => typeof(GH_AssemblyInfo).IsAssignableFrom(t)));
                 Console.WriteLine($"{info.Name} {info.AssemblyVersion} ({info.Id})");
                 Console.WriteLine($"Author: {info.AuthorName}, {info.AuthorContact.Replace("\n", ", ")}");
-                foreach (var type in components)
+                foreach (var c in components)
                 {
-                    var c = (GH_Component)Activator.CreateInstance(type);
-                    Console.WriteLine($"{type.Name}: {c.Name} ({c.NickName}), {c.Category} > {c.SubCategory}");
+                    Console.WriteLine($"{c.GetType().Name}: {c.Name} ({c.NickName}), {c.Category} > {c.SubCategory}");
                     c.Inputs.ForEach(p => Console.WriteLine($"  in  {Describe(p)}"));
                     c.Outputs.ForEach(p => Console.WriteLine($"  out {Describe(p)}"));
                 }
@@ -51,11 +51,11 @@ namespace SelneRa.Example
                     definition.Last().Settings.Add(arg);
                     continue;
                 }
-                var type = components.FirstOrDefault(t => t.Name == arg)
-                    ?? components.FirstOrDefault(t => Create(t).Name == arg)
-                    ?? components.FirstOrDefault(t => Create(t).NickName == arg);
-                if (type == null) return Fail($"No component is called '{arg}'.");
-                definition.Add((arg, Create(type), new List<string>()));
+                var named = components.FirstOrDefault(c => c.GetType().Name == arg)
+                    ?? components.FirstOrDefault(c => c.Name == arg)
+                    ?? components.FirstOrDefault(c => c.NickName == arg);
+                if (named == null) return Fail($"No component is called '{arg}'.");
+                definition.Add((arg, Create(named.GetType()), new List<string>()));
             }
 
             for (int i = 0; i < definition.Count; i++)

@@ -101,31 +101,31 @@ namespace Grasshopper.Kernel
             internal GH_InputParamManager(List<GH_Param> parameters) : base(parameters) { }
 
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int defaultValue) =>
-                Add("Integer", name, nickname, description, access, defaultValue);
+                Add("Integer", name, nickname, access, defaultValue);
 
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool defaultValue) =>
-                Add("Boolean", name, nickname, description, access, defaultValue);
+                Add("Boolean", name, nickname, access, defaultValue);
 
             public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Rhino.Geometry.Plane defaultValue) =>
-                Add("Plane", name, nickname, description, access, defaultValue);
+                Add("Plane", name, nickname, access, defaultValue);
 
             public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, Rhino.Geometry.Interval defaultValue) =>
-                Add("Interval", name, nickname, description, access, defaultValue);
+                Add("Interval", name, nickname, access, defaultValue);
 
             public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, List<Rhino.Geometry.Interval> defaultValue) =>
-                Add("Interval", name, nickname, description, access, defaultValue.Cast<object>().ToArray());
+                Add("Interval", name, nickname, access, defaultValue.Cast<object>().ToArray());
 
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double defaultValue) =>
-                Add("Number", name, nickname, description, access, defaultValue);
+                Add("Number", name, nickname, access, defaultValue);
 
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, List<double> defaultValue) =>
-                Add("Number", name, nickname, description, access, defaultValue.Cast<object>().ToArray());
+                Add("Number", name, nickname, access, defaultValue.Cast<object>().ToArray());
 
             public int AddAngleParameter(string name, string nickname, string description, GH_ParamAccess access, double defaultValue) =>
-                Add("Angle", name, nickname, description, access, defaultValue);
+                Add("Angle", name, nickname, access, defaultValue);
 
             public int AddAngleParameter(string name, string nickname, string description, GH_ParamAccess access, List<double> defaultValue) =>
-                Add("Angle", name, nickname, description, access, defaultValue.Cast<object>().ToArray());
+                Add("Angle", name, nickname, access, defaultValue.Cast<object>().ToArray());
         }
 
         public class GH_OutputParamManager : GH_ParamManager
@@ -192,37 +192,37 @@ namespace Grasshopper.Kernel
 
         private protected GH_ParamManager(List<GH_Param> parameters) => _parameters = parameters;
 
-        private protected int Add(string kind, string name, string nickname, string description, GH_ParamAccess access, params object[] defaults)
+        private protected int Add(string kind, string name, string nickname, GH_ParamAccess access, params object[] defaults)
         {
             _parameters.Add(new GH_Param(kind, name, nickname, access, defaults));
             return _parameters.Count - 1;
         }
 
         public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-            Add("Text", name, nickname, description, access);
+            Add("Text", name, nickname, access);
 
         public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-            Add("Integer", name, nickname, description, access);
+            Add("Integer", name, nickname, access);
 
         public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-            Add("Boolean", name, nickname, description, access);
+            Add("Boolean", name, nickname, access);
 
         public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-            Add("Generic", name, nickname, description, access);
+            Add("Generic", name, nickname, access);
 
         public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-            Add("Geometry", name, nickname, description, access);
+            Add("Geometry", name, nickname, access);
 
         public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-            Add("Brep", name, nickname, description, access);
+            Add("Brep", name, nickname, access);
 
         public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-            Add("Point", name, nickname, description, access);
+            Add("Point", name, nickname, access);
 
         public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-            Add("Vector", name, nickname, description, access);
+            Add("Vector", name, nickname, access);
 
         public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-            Add("Curve", name, nickname, description, access);
+            Add("Curve", name, nickname, access);
     }
 }
