@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Grasshopper.Kernel.Data;
@@ -43,6 +44,33 @@ namespace SelneRa.Tests
                 new object[] { "Inner", 3450.0, 20.0 },
                 new object[] { "Outer", 3850.5, 1234.5 }
             }, Rows(Read(file)));
+        }
+
+        [Fact]
+        public void NumbersKeepTheirDecimalsInACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new object[] { "M30", 420.25 }, Rows(Read("rings.xlsx", ("Worksheet", 1)))[1]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ReadsWorkbookHeldOpenForWritingElsewhere()
+        {
+            var copy = Path.GetTempFileName() + ".xlsx";
+            File.Copy(Data("rings.xlsx"), copy);
+            using (new FileStream(copy, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+            {
+                Assert.Equal("", Host.Solve<ReadExcel>(("FilePath", copy)).Errors());
+            }
+            File.Delete(copy);
         }
 
         [Fact]

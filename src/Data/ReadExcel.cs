@@ -76,7 +76,9 @@ namespace SelneRa.Data
             // csv files; registering again on each solve is harmless.
             System.Text.Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
-            using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Read))
+            // Shared for reading and writing, so a workbook still open in a spreadsheet application
+            // can be read.
+            using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = CreateExcelReader(stream, filePath))
             {
                 // UseHeaderRow is off so the first row stays data and StartRow counts from the
@@ -157,9 +159,10 @@ namespace SelneRa.Data
 
             var newTable = new DataTable();
             // Column names hold the original sheet index as text, e.g. "3" for the fourth column,
-            // so gaps remain visible.
+            // so gaps remain visible. Cells keep their own type, so numbers are not turned into
+            // text in the current culture here.
             foreach (int index in validColIndexes)
-                newTable.Columns.Add(index.ToString());
+                newTable.Columns.Add(index.ToString(), typeof(object));
 
             foreach (var row in validRows)
                 newTable.Rows.Add(validColIndexes.Select(col => row[col]).ToArray());
@@ -198,10 +201,11 @@ namespace SelneRa.Data
             if (value == null || value is DBNull)
                 return new GH_String("");
 
+            // Numbers are written out in the invariant culture, the one they are parsed in.
             // NumberStyles.Any with invariant culture parses "1,234.5" as 1234.5 and also accepts
             // currency signs and exponents; comma decimals such as "1,5" are not read as 1.5.
             if (double.TryParse(
-                value.ToString(),
+                Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture),
                 System.Globalization.NumberStyles.Any,
                 System.Globalization.CultureInfo.InvariantCulture,
                 out double numValue))
