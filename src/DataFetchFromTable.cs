@@ -135,15 +135,16 @@ namespace SelneRa
                 // pieces.
                 if (int.TryParse(separator, out int id))
                 {
-                    // Throws when the position is beyond the cell length or the cell has no
-                    // separator character, so one malformed cell stops the whole solve.
-                    r.Add(r[columnID].Substring(0, id));
-                    r.Add(r[columnID].Substring(id));
+                    // A cell no longer than the position stays whole, with an empty second half.
+                    r.Add(r[columnID].Substring(0, Math.Min(id, r[columnID].Length)));
+                    r.Add(r[columnID].Substring(Math.Min(id, r[columnID].Length)));
                 }
                 else
                 {
+                    // A cell without the separator character stays whole, with an empty second
+                    // half.
                     r.Add(r[columnID].Split(separator[0])[0]);
-                    r.Add(r[columnID].Split(separator[0])[1]);
+                    r.Add(r[columnID].Split(separator[0]).ElementAtOrDefault(1) ?? "");
                 }
             }
 

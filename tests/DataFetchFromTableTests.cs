@@ -59,6 +59,17 @@ namespace SelneRa.Tests
         }
 
         [Fact]
+        public void CellWithoutSeparatorOrShorterThanCutKeepsItWholeWithEmptySecondHalf()
+        {
+            var byText = Fetch(new[] { Text(0, 1, "A1"), Text(1, 1, "120"), Text(0, 0, "A2"), Text(1, 0, "90x30") }, "Id;Size;Width;Height", 2, 1, "x");
+            var byPosition = Fetch(new[] { Text(0, 0, "K1"), Text(1, 0, "12") }, "Id;Code;Head;Tail", 2, 1, "5");
+
+            Assert.Equal("", byText.Errors() + byPosition.Errors());
+            Assert.Equal(new object[] { 120, "", 90, 30 }, Records(byText).SelectMany(r => new[] { r["Width"], r["Height"] }));
+            Assert.Equal(new object[] { 12, "" }, new[] { Records(byPosition)[0]["Head"], Records(byPosition)[0]["Tail"] });
+        }
+
+        [Fact]
         public void AsksForTwoMoreFieldsThanColumns()
         {
             var c = Fetch(new[] { Text(0, 0, "A1"), Text(1, 0, "1x2") }, "Id;Size", 2, 1, "x");
