@@ -137,6 +137,7 @@ namespace SelneRa.Tests
                 ("Distances", Intervals(224, 0, 217, 5, 20, 400))).Output<Holes>(0);
 
             Assert.Equal(new[] { 20.0, 300 }, holes.RadiusOfBoltHole.get_DataList(1).Select(n => n.Value));
+            Assert.Equal(300 - Math.Sqrt(116 * 116 + 217 * 217), holes.DistancesOfHandhole.get_DataList(1)[1].Value, 9);
             Assert.Equal(56, holes.RadiusOfGroutingHole);
             Assert.Equal(new[] { 170.0, 150 }, holes.LengthOfHandhole.Select(n => n.Value));
             Assert.Equal(new[] { 50.0, 40 }, holes.FilletOfHandhole.Select(n => n.Value));

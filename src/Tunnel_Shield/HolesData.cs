@@ -219,17 +219,18 @@ namespace SelneRa.Tunnel_Shield
 
                 GH_Structure<GH_Number> distToJointStructure = new GH_Structure<GH_Number>();
                 List<double>            distToJoint          = new List<double>() { actualLengths[0].T0, actualLengths[1].T0 };
-                // Only radiuses[0].Max is used as the bolt radius, for both joints.
-                double                  radiusOfBolt         = radiuses[0].Max;      //只取上界
+                // Each joint takes its own bolt radius, as in CalculateOffsets: the first two of
+                // the expanded radius intervals.
+                List<Interval>          radiusOfBolt         = ValidateRadiusInput(radiuses);      //只取上界
                 List<double>            offsetr              = new List<double>() { offsets[0].T1, offsets[1].T1 };
                 // Worked example with the defaults: adjacent = 360 - 184 = 176 and distance = 224.
                 // The hypotenuse is √(176² + 224²) ≈ 284.87, so the result is about 360 - 284.87 =
                 // 75.13.
                 List<double> distanceOfExtendedHole = offsetr
                                                       .Select((offset, i) => {
-                                                           double adjacent = radiusOfBolt - offset;
+                                                           double adjacent = radiusOfBolt[i].Max - offset;
                                                            double angle    = Math.Atan(distToJoint[i] / adjacent);
-                                                           return radiusOfBolt - adjacent / Math.Cos(angle);
+                                                           return radiusOfBolt[i].Max - adjacent / Math.Cos(angle);
                                                        })
                                                       .ToList();
 
