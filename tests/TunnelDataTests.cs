@@ -170,6 +170,12 @@ namespace SelneRa.Tests
             Assert.Equal(new[] { 23.0, 50, 9 }, new[] { parts.InnerRadiusOfGasket, parts.OutterRadiusOfGasket, parts.ThicknessOfGasket });
         }
 
+        [Fact]
+        public void PartsDataKeepsGasketFillet()
+        {
+            Assert.Contains("FilletOfGasket: 3", Host.Solve<PartsData>(("Fillet", 3.0)).Output<string>(1));
+        }
+
         [Theory]
         [InlineData("Count", 2, "栓孔数量应≥3且≤40！")]
         [InlineData("Count", 41, "栓孔数量应≥3且≤40！")]

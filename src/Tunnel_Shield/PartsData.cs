@@ -71,7 +71,7 @@ namespace SelneRa.Tunnel_Shield
             DA.GetData(3, ref fillet);
 
             // Computation 2
-            Parts boltsGasket = PartsFactory.Create(count, radius, thickness);
+            Parts boltsGasket = PartsFactory.Create(count, radius, thickness, fillet);
 
             // print all the parameters
             PrintAll printAll          = new PrintAll();
@@ -94,13 +94,14 @@ namespace SelneRa.Tunnel_Shield
             /// Each setter validates its value first and throws before assigning, so an invalid
             /// count leaves no partly filled Parts to return.
             /// </summary>
-            public static Parts Create(int count, Interval radius, double thickness)
+            public static Parts Create(int count, Interval radius, double thickness, double fillet)
             {
                 Parts parts = new Parts();
                 Basic basic = new Basic();
                 SetCount(basic, parts, count);
                 SetRadius(parts, radius);
                 SetThickness(parts, thickness);
+                SetFillet(parts, fillet);
 
                 return parts;
             }
@@ -162,6 +163,12 @@ namespace SelneRa.Tunnel_Shield
                 thicknessProperty?.SetValue(parts, thickness);
             }
 
+            private static void SetFillet(Parts parts, double fillet)
+            {
+                PropertyInfo filletProperty = typeof(Parts).GetProperty("FilletOfGasket");
+                filletProperty?.SetValue(parts, fillet);
+            }
+
             private static void ValidateCountInput(int count)
             {
                 // The lower bound of 3 also rules out a count of zero, which the pitch division
@@ -210,6 +217,8 @@ namespace SelneRa.Tunnel_Shield
         public double OutterRadiusOfGasket { get; private set; }
 
         public double ThicknessOfGasket { get; private set; }
+
+        public double FilletOfGasket { get; private set; }
 
         /// <summary>
         /// Each entry is a rotation transform, not a number of degrees. The list has Count + 1
