@@ -64,6 +64,8 @@ namespace SelneRa.Tests
 
         [Theory]
         [InlineData(new[] { 72.0, 54, 36 }, true)]
+        [InlineData(new[] { 72.4, 53.4, 36 }, true)]
+        [InlineData(new[] { 54.3, 54.3, 54.3, 35.6, 54.3, 54.3, 52.9 }, true)]
         [InlineData(new[] { 72.0, 54, 40 }, false)]
         [InlineData(new[] { 90.0, 90, 90, 80 }, false)]
         public void SegmentsDataAnglesMustCloseTheRing(double[] degrees, bool valid)

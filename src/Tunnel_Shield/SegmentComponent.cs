@@ -214,11 +214,13 @@ namespace SelneRa.Tunnel_Shield
 
                 // With three angles the list is read as standard, adjacent and key. It checks that
                 // a whole number of standard segments plus two adjacent segments and one key
-                // segment makes 360. For 72, 54, 36 that is 3 × 72 + 108 + 36 = 360.
+                // segment makes 360. For 72, 54, 36 that is 3 × 72 + 108 + 36 = 360. The count is
+                // rounded and the sums compared within 1e-9, so that rounding in decimal angles
+                // does not reject them.
                 if (degrees.Count == 3)
-                    valid = Math.Abs((Math.Floor((360 - 2 * degrees[1] - degrees[2]) / degrees[0]) * degrees[0] + 2 * degrees[1] + degrees[2] - 360)) <= double.Epsilon;
+                    valid = Math.Abs((Math.Round((360 - 2 * degrees[1] - degrees[2]) / degrees[0]) * degrees[0] + 2 * degrees[1] + degrees[2] - 360)) <= 1e-9;
                 else
-                    valid = Math.Abs(degrees.Sum() - 360) <= double.Epsilon;
+                    valid = Math.Abs(degrees.Sum() - 360) <= 1e-9;
 
                 if (!valid)
                     throw new ArgumentException(
