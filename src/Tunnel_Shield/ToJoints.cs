@@ -104,9 +104,9 @@ namespace SelneRa.Tunnel_Shield
             foreach (var path in circles.Paths)
             {
                 var circle = circles.Branch(path)[0] as GH_Curve;
-                var parameters = events.Branch(path);
-                // With no parameters, Split returns no pieces, so that circle adds nothing to
-                // splitJoints.
+                // A circle that meets no joint has no branch of parameters. With no parameters,
+                // Split returns no pieces, so that circle adds nothing to splitJoints.
+                var parameters = events.Branch(path) ?? new List<GH_Number>();
                 var splitCrvs = circle.Value.Split(parameters.Select(p => p.Value)).ToList();
                 splitJoints.AppendRange(splitCrvs.Select(c => new GH_Curve(c)), path);
             }
@@ -204,10 +204,10 @@ namespace SelneRa.Tunnel_Shield
             foreach (var path in capsurface.Paths)
             {
                 var breps = capsurface.Branch(path).OfType<GH_Brep>().Select(brep => brep.Value);
-                // Only the first joined brep is kept. If the pieces do not join within 0.001 into
-                // one brep, the others are dropped, and an empty result throws.
-                var segment1 = Brep.JoinBreps(breps, 0.001)[0];
-                segments.Append(new GH_Brep(segment1), path);
+                // Every joined brep is kept, so pieces that do not join within 0.001 into one brep
+                // stay as separate breps; if the join fails, the pieces are kept as they are.
+                var segment1 = Brep.JoinBreps(breps, 0.001) ?? breps.ToArray();
+                segments.AppendRange(segment1.Select(brep => new GH_Brep(brep)), path);
             }
 
             return segments;
