@@ -136,8 +136,9 @@ namespace SelneRa
                 if (int.TryParse(separator, out int id))
                 {
                     // A cell no longer than the position stays whole, with an empty second half.
-                    r.Add(r[columnID].Substring(0, Math.Min(id, r[columnID].Length)));
-                    r.Add(r[columnID].Substring(Math.Min(id, r[columnID].Length)));
+                    int cut = Math.Min(id, r[columnID].Length);
+                    r.Add(r[columnID].Substring(0, cut));
+                    r.Add(r[columnID].Substring(cut));
                 }
                 else
                 {

@@ -212,6 +212,7 @@ namespace SelneRa.Tunnel_Shield
                                                    List<Interval> offsets, List<Interval> distances)
             {
                 // 计算扩大螺栓孔与旋转轴的距离
+                List<Interval> actualRadiuses = ValidateRadiusInput(radiuses);
                 ValidateLengthInput(distances);
                 // This uses the same two-to-three expansion as the lengths. T0 is the edge
                 // distance and T1 is the blend flag source.
@@ -221,16 +222,16 @@ namespace SelneRa.Tunnel_Shield
                 List<double>            distToJoint          = new List<double>() { actualLengths[0].T0, actualLengths[1].T0 };
                 // Each joint takes its own bolt radius, as in CalculateOffsets: the first two of
                 // the expanded radius intervals.
-                List<Interval>          radiusOfBolt         = ValidateRadiusInput(radiuses);      //只取上界
+                List<double>            radiusOfBolt         = new List<double>() { actualRadiuses[0].Max, actualRadiuses[1].Max };      //只取上界
                 List<double>            offsetr              = new List<double>() { offsets[0].T1, offsets[1].T1 };
                 // Worked example with the defaults: adjacent = 360 - 184 = 176 and distance = 224.
                 // The hypotenuse is √(176² + 224²) ≈ 284.87, so the result is about 360 - 284.87 =
                 // 75.13.
                 List<double> distanceOfExtendedHole = offsetr
                                                       .Select((offset, i) => {
-                                                           double adjacent = radiusOfBolt[i].Max - offset;
+                                                           double adjacent = radiusOfBolt[i] - offset;
                                                            double angle    = Math.Atan(distToJoint[i] / adjacent);
-                                                           return radiusOfBolt[i].Max - adjacent / Math.Cos(angle);
+                                                           return radiusOfBolt[i] - adjacent / Math.Cos(angle);
                                                        })
                                                       .ToList();
 

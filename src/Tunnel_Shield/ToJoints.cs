@@ -206,8 +206,8 @@ namespace SelneRa.Tunnel_Shield
                 var breps = capsurface.Branch(path).OfType<GH_Brep>().Select(brep => brep.Value);
                 // Every joined brep is kept, so pieces that do not join within 0.001 into one brep
                 // stay as separate breps; if the join fails, the pieces are kept as they are.
-                var segment1 = Brep.JoinBreps(breps, 0.001) ?? breps.ToArray();
-                segments.AppendRange(segment1.Select(brep => new GH_Brep(brep)), path);
+                var joined = Brep.JoinBreps(breps, 0.001) ?? breps.ToArray();
+                segments.AppendRange(joined.Select(brep => new GH_Brep(brep)), path);
             }
 
             return segments;
