@@ -34,15 +34,14 @@ namespace SelneRa.Data
         {
             var textSets = new List<string>();
             var threshold = 0;
-            var crt = new List<bool>();
 
             // Without texts the output is an empty list.
             DA.GetDataList(0, textSets);
             DA.GetData(1, ref threshold);
 
-            crt = ci(textSets, threshold);
+            var patterns = HasEnoughLetters(textSets, threshold);
 
-            DA.SetDataList(0, crt);
+            DA.SetDataList(0, patterns);
 
 
         }
@@ -55,16 +54,15 @@ namespace SelneRa.Data
         /// Only char.IsLetter characters count, so digits, spaces and punctuation are ignored:
         /// "ab12" with Gate 3 gives false. A Gate of 0 or below makes every item true.
         /// </summary>
-        internal static List<bool> ci(List<string> textSets, int threshold)
+        internal static List<bool> HasEnoughLetters(List<string> textSets, int threshold)
         {
-            var Bool = new List<bool>();
+            var patterns = new List<bool>();
             foreach (var t in textSets)
             {
-                var b = t.Count(char.IsLetter) >= threshold ? true : false;
-                Bool.Add(b);
+                patterns.Add(t.Count(char.IsLetter) >= threshold);
             }
 
-            return Bool;
+            return patterns;
 
         }
 
