@@ -40,7 +40,7 @@ namespace SelneRa
 
        protected override void SolveInstance(IGH_DataAccess DA)
         {
-            List<TextEntity> textEx = new List<TextEntity>();
+            List<TextEntity> textEntities = new List<TextEntity>();
             List<string> fields = new List<string>();
             int columnCount = 1;
             int columnID = 0;
@@ -49,7 +49,7 @@ namespace SelneRa
             List<object> resultKeys = new List<object>();
             List<object> resultValues = new List<object>();
             
-            DA.GetDataList(0, textEx);
+            DA.GetDataList(0, textEntities);
             DA.GetDataList(1, fields);
             DA.GetData(2, ref columnCount);
             DA.GetData(3, ref columnID);
@@ -58,7 +58,7 @@ namespace SelneRa
             // ColumnID, so a row of C cells ends up with C + 2 values.
             if (fields.Count == (columnCount + 2))
             {
-                List<List<string>> clearedData = ProcessData(textEx, fields, columnCount, columnID, separator);
+                List<List<string>> clearedData = ProcessData(textEntities, fields, columnCount, columnID, separator);
                 var result = ConvertDataToDictionary(clearedData, fields, separator);
                 List<string> keys = new List<string>(result.Keys);
                 List<Dictionary<string, object>> values = new List<Dictionary<string, object>>(result.Values);
@@ -88,13 +88,13 @@ namespace SelneRa
         /// <summary>
         /// Returns rows of columnCount cells plus the two split parts of column columnID.
         /// </summary>
-        private static List<List<string>> ProcessData(List<TextEntity> textEx, List<string> fields, int columnCount, int columnID, string separator)
+        private static List<List<string>> ProcessData(List<TextEntity> textEntities, List<string> fields, int columnCount, int columnID, string separator)
         {
             List<List<string>> clearedData = new List<List<string>>();
             List<List<string>> data = new List<List<string>>();
             // Rows go top to bottom by exact Y, then left to right by X; text whose baseline
             // differs by any amount lands in a separate row.
-            var sortedTextEntities = textEx
+            var sortedTextEntities = textEntities
                 .OrderByDescending(t => t.Plane.Origin.Y)
                 .GroupBy(t => t.Plane.Origin.Y)
                 .Select(n => n.OrderBy(x => x.Plane.Origin.X))
@@ -116,12 +116,12 @@ namespace SelneRa
                 // A drawing line holding several records side by side is cut into chunks of
                 // columnCount cells; for 6 cells and a count of 3 the chunks are cells 0-2 and
                 // 3-5.
-                for (int i = 0; i < row.ToList().Count; i += columnCount)
+                for (int i = 0; i < row.Count; i += columnCount)
                 {
-                    clearedData.Add(row.ToList().Take(start).Skip(i).ToList());
+                    clearedData.Add(row.Take(start).Skip(i).ToList());
                     // When the line has no more than columnCount cells, start stays put, so any
                     // later pass would take an empty chunk.
-                    if (row.ToList().Count > columnCount)
+                    if (row.Count > columnCount)
                     {
                         start += columnCount;
                     }
@@ -154,10 +154,10 @@ namespace SelneRa
 
         private static Dictionary<string, Dictionary<string, object>> ConvertDataToDictionary(List<List<string>> clearedData, List<string> fields, string separator)
         {
-            List<string> concertedkeys = new List<string>(ConvertDataToKeys(clearedData));
-            List<Dictionary<string, object>> convertedValues = new List<Dictionary<string, object>>(ConvertDataToValues(clearedData, fields, separator));
+            List<string> convertedKeys = ConvertDataToKeys(clearedData);
+            List<Dictionary<string, object>> convertedValues = ConvertDataToValues(clearedData, fields, separator);
             // The first cell of each record is its key; a repeated key makes ToDictionary throw.
-            var result = Enumerable.Range(0, concertedkeys.Count).ToDictionary(i => concertedkeys[i], i => convertedValues[i]);
+            var result = Enumerable.Range(0, convertedKeys.Count).ToDictionary(i => convertedKeys[i], i => convertedValues[i]);
             return result;
         }
 
@@ -166,12 +166,12 @@ namespace SelneRa
         /// </summary>
         internal static List<string> ConvertDataToKeys(List<List<string>> data)
         {
-            List<string> concertedkeys = new List<string>();
+            List<string> convertedKeys = new List<string>();
             foreach (var l in data)
             {
-                concertedkeys.Add(l[0]);
+                convertedKeys.Add(l[0]);
             }
-            return concertedkeys;
+            return convertedKeys;
         }
 
         /// <summary>
