@@ -78,7 +78,6 @@ namespace SelneRa.Tunnel_Shield
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // Input Parameters 1
             List<Interval> radiuses = new List<Interval>();
             List<Interval> offsets = new List<Interval>();
             List<Interval> lengths = new List<Interval>();
@@ -91,7 +90,6 @@ namespace SelneRa.Tunnel_Shield
             DA.GetDataList(3, distances);
 
 
-            // Computation 2
             Holes holes = HolesFactory.Create(radiuses, offsets, lengths, distances);
 
             // print all the parameters
@@ -99,7 +97,6 @@ namespace SelneRa.Tunnel_Shield
             string   parametersDetails = printAll.PrintProperties(holes);
 
 
-            // Output 3      
             DA.SetData(0, holes);
             DA.SetData(1, parametersDetails);
         }

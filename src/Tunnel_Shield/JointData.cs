@@ -61,7 +61,6 @@ namespace SelneRa.Tunnel_Shield
         
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // Input Parameters 1
 
             List<double> radialOffsets = new List<double>();
             List<double> circOffsets   = new List<double>();
@@ -72,14 +71,12 @@ namespace SelneRa.Tunnel_Shield
             DA.GetDataList(1, circOffsets);
             DA.GetDataList(2, axialOffsets);
 
-            // Computation 2
             Joint joint = JointFactory.Create(radialOffsets, circOffsets, axialOffsets);
 
             // print all the parameters
             PrintAll printAll          = new PrintAll();
             string   parametersDetails = printAll.PrintProperties(joint);
 
-            // Output 3 
             DA.SetData(0, joint);
             DA.SetData(1, parametersDetails);
         }

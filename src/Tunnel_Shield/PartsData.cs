@@ -57,7 +57,6 @@ namespace SelneRa.Tunnel_Shield
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // Input Parameters 1
             int count = 0;
             Rhino.Geometry.Interval radius = default;
             double thickness               = 0;
@@ -70,14 +69,12 @@ namespace SelneRa.Tunnel_Shield
             DA.GetData(2, ref thickness);
             DA.GetData(3, ref fillet);
 
-            // Computation 2
             Parts boltsGasket = PartsFactory.Create(count, radius, thickness, fillet);
 
             // print all the parameters
             PrintAll printAll          = new PrintAll();
             string   parametersDetails = printAll.PrintProperties(boltsGasket);
 
-            // Output 3      
             DA.SetData(0, boltsGasket);
             DA.SetData(1, parametersDetails);
         }
