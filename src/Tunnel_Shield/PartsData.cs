@@ -61,7 +61,6 @@ namespace SelneRa.Tunnel_Shield
             Rhino.Geometry.Interval radius = default;
             double thickness               = 0;
             double fillet                  = 0;
-            Parts parts                    = new Parts();
 
             // Obtain data
             DA.GetData(0, ref count);

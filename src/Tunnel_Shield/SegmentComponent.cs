@@ -89,10 +89,10 @@ namespace SelneRa.Tunnel_Shield
             Segment segment = SegmentFactory.Create(degrees, basic, width, degree);
 
             var printer = new PrintAll();
-            string debut = printer.PrintProperties(segment);
+            string test = printer.PrintProperties(segment);
 
             DA.SetData(0, segment);
-            DA.SetData(1, debut);
+            DA.SetData(1, test);
         }
 
         protected override System.Drawing.Bitmap Icon => null;
