@@ -141,9 +141,9 @@ namespace SelneRa.Tunnel_Shield
                 SetProperty(holes, "RadiusOfBoltHole", boltRadiusesStructure);
                 SetProperty(holes, "RadiusOfGroutingHole", actualRadiuses[2].Max); // 从区间中提取最大值
 
-                List<double> assemblRanges = new List<double>
+                List<double> assemblyRanges = new List<double>
                 {actualRadiuses[3].Min, actualRadiuses[3].Max};
-                SetProperty(holes, "RadiusOfAssemblyHole",assemblRanges);
+                SetProperty(holes, "RadiusOfAssemblyHole",assemblyRanges);
             }
 
             /// <summary>
@@ -168,9 +168,9 @@ namespace SelneRa.Tunnel_Shield
                 SetProperty(holes, "MovesOfBolts", movesOfBolts);
                 SetProperty(holes, "DeepthOfExtendedHoles", offsets[2].Max);
 
-                List<double> assemblRanges = new List<double>
+                List<double> assemblyRanges = new List<double>
                 {offsets[3].Min, offsets[3].Max};
-                SetProperty(holes, "DeepthRangOfAssemblyHole",assemblRanges);
+                SetProperty(holes, "DeepthRangOfAssemblyHole",assemblyRanges);
 
             }
 
@@ -213,18 +213,18 @@ namespace SelneRa.Tunnel_Shield
                 ValidateLengthInput(distances);
                 // This uses the same two-to-three expansion as the lengths. T0 is the edge
                 // distance and T1 is the blend flag source.
-                List<Interval> actualLengths = 2 == distances.Count ? new List<Interval>() { distances[0], distances[0], distances[1] } : distances;
+                List<Interval> actualDistances = 2 == distances.Count ? new List<Interval>() { distances[0], distances[0], distances[1] } : distances;
 
                 GH_Structure<GH_Number> distToJointStructure = new GH_Structure<GH_Number>();
-                List<double>            distToJoint          = new List<double>() { actualLengths[0].T0, actualLengths[1].T0 };
+                List<double>            distToJoint          = new List<double>() { actualDistances[0].T0, actualDistances[1].T0 };
                 // Each joint takes its own bolt radius, as in CalculateOffsets: the first two of
                 // the expanded radius intervals.
                 List<double>            radiusOfBolt         = new List<double>() { actualRadiuses[0].Max, actualRadiuses[1].Max };      //只取上界
-                List<double>            offsetr              = new List<double>() { offsets[0].T1, offsets[1].T1 };
+                List<double>            radialOffsets        = new List<double>() { offsets[0].T1, offsets[1].T1 };
                 // Worked example with the defaults: adjacent = 360 - 184 = 176 and distance = 224.
                 // The hypotenuse is √(176² + 224²) ≈ 284.87, so the result is about 360 - 284.87 =
                 // 75.13.
-                List<double> distanceOfExtendedHole = offsetr
+                List<double> distanceOfExtendedHole = radialOffsets
                                                       .Select((offset, i) => {
                                                            double adjacent = radiusOfBolt[i] - offset;
                                                            double angle    = Math.Atan(distToJoint[i] / adjacent);
@@ -232,19 +232,19 @@ namespace SelneRa.Tunnel_Shield
                                                        })
                                                       .ToList();
 
-                distToJointStructure.Append(new GH_Number(actualLengths[0].T0), new GH_Path(0));
+                distToJointStructure.Append(new GH_Number(actualDistances[0].T0), new GH_Path(0));
                 distToJointStructure.Append(new GH_Number(distanceOfExtendedHole[0]), new GH_Path(0));
-                distToJointStructure.Append(new GH_Number(actualLengths[1].T0), new GH_Path(1));
+                distToJointStructure.Append(new GH_Number(actualDistances[1].T0), new GH_Path(1));
                 distToJointStructure.Append(new GH_Number(distanceOfExtendedHole[1]), new GH_Path(1));
 
                 List<double> distanceOfAssemblyHole = new List<double>
-                { actualLengths[2].Min, actualLengths[2].Max };
+                { actualDistances[2].Min, actualDistances[2].Max };
 
                 // A second value below 0.1 marks the handhole as blended. The default T1 of 0
                 // therefore gives true for both joints.
                 List<bool> isBlend = new List<bool> {
-                    actualLengths[0].T1 < 0.1,
-                    actualLengths[1].T1 < 0.1
+                    actualDistances[0].T1 < 0.1,
+                    actualDistances[1].T1 < 0.1
                 };
 
                 SetProperty(holes, "DistancesOfHandhole", distToJointStructure);
@@ -339,7 +339,7 @@ namespace SelneRa.Tunnel_Shield
     public class Holes
     {
         /// <summary>
-        /** Unit:mm */
+        /// Unit:mm
         /// </summary>
         public GH_Structure<GH_Number> RadiusOfBoltHole { get; private set; } = new GH_Structure<GH_Number>();
 
