@@ -24,14 +24,14 @@ namespace SelneRa.Tunnel_Shield
         internal static GH_Structure<GH_Curve> CreateMergeJoints(Basic basic, Segment segment)
         {
             var radiuses = basic.Radiuses;
-            var tans = basic.Transforms;
+            var transforms = basic.Transforms;
 
 
             var circles = basic.Circles.get_DataList(0);
             var segmentDegreePrefixSums = new List<double>(segment.Degrees.Count);
             // Running sum of segment angles in degrees: Degrees {30, 60, 90} gives {30, 90, 180},
             // so entry j is the joint angle at the end of segment j.
-            segmentDegreePrefixSums.AddRange(from d in segment.Degrees.Select((d, i) => segment.Degrees.Take(i + 1).Sum()) select d);
+            segmentDegreePrefixSums.AddRange(segment.Degrees.Select((d, i) => segment.Degrees.Take(i + 1).Sum()));
 
 
             var points = new GH_Structure<GH_Point>();
@@ -67,8 +67,8 @@ namespace SelneRa.Tunnel_Shield
             // The same joint lines are built twice, once with each of the two transforms, and the
             // second time with reversed offset sides. Each call gets its own duplicate because
             // CreateJoint flattens, edits and grafts the tree it is given.
-            var jointA = CreateJoint(basic, segment, joints.Duplicate(), tans[0], 2.0, false);
-            var jointB = CreateJoint(basic, segment, joints.Duplicate(), tans[1], 2.0,true);
+            var jointA = CreateJoint(basic, segment, joints.Duplicate(), transforms[0], 2.0, false);
+            var jointB = CreateJoint(basic, segment, joints.Duplicate(), transforms[1], 2.0,true);
 
             var newJoints = new GH_Structure<GH_Curve>();
             // This assumes jointA and jointB have the same paths. Each output branch then holds
@@ -91,8 +91,8 @@ namespace SelneRa.Tunnel_Shield
         internal static Brep CreateLoop(Basic basic)
         {
             var curves = new List<Curve>(){
-                ((GH_Curve)basic.Circles.get_DataList(0)[0]).Value,
-                ((GH_Curve)basic.Circles.get_DataList(0)[1]).Value
+                basic.Circles.get_DataList(0)[0].Value,
+                basic.Circles.get_DataList(0)[1].Value
             };
 
             // This relies on the first two circles being concentric and planar. The planar Brep is
@@ -119,7 +119,7 @@ namespace SelneRa.Tunnel_Shield
             var basicBrep = CreateLoop(basic);
             var joints = CreateMergeJoints(basic, segment);
 
-            var innerCircle = (GH_Curve)basic.Circles.get_DataList(0)[0];
+            var innerCircle = basic.Circles.get_DataList(0)[0];
 
 
             foreach (var path in joints.Paths)
@@ -143,15 +143,15 @@ namespace SelneRa.Tunnel_Shield
 
             foreach (var seg in split)
             {
-                var segment1 = seg.CapPlanarHoles(0.001);
-                segments.Add(segment1);
+                var capped = seg.CapPlanarHoles(0.001);
+                segments.Add(capped);
 
-                var volumeMassProperties = VolumeMassProperties.Compute(segment1);
+                var volumeMassProperties = VolumeMassProperties.Compute(capped);
                 var centroid = volumeMassProperties.Centroid;
 
                 // Distance from the segment's centroid to the inner circle. It is used only as the
                 // key for sorting the segments.
-                var isSuccess = innerCircle.Value.ClosestPoint(centroid, out double distance);
+                innerCircle.Value.ClosestPoint(centroid, out double distance);
 
                 distances.Add(distance);
             }
@@ -173,23 +173,23 @@ namespace SelneRa.Tunnel_Shield
         /// <returns></returns>
         internal static GH_Structure<GH_Curve> CreateOutlines(Basic basic)
         {
-            // Only tans[1] is applied here. Branch 0 keeps the circles as they are, and branch 1
-            // holds copies moved to the position of the second face.
-            var tans = basic.Transforms;
+            // Only transforms[1] is applied here. Branch 0 keeps the circles as they are, and
+            // branch 1 holds copies moved to the position of the second face.
+            var transforms = basic.Transforms;
 
             var circles = basic.Circles.ToList();
-            var wheel1 = new List<GH_Curve>(2);
+            var movedWheels = new List<GH_Curve>(2);
             foreach (var w in new int[] { 0, 1 })
             {
                 var wheel = (GH_Curve)circles[w].Duplicate();
-                wheel.Transform(tans[1]);
-                wheel1.Add(wheel); //将转盘面相对轴面移动到指定位置。
+                wheel.Transform(transforms[1]);
+                movedWheels.Add(wheel); //将转盘面相对轴面移动到指定位置。
             }
 
-            var points = new GH_Structure<GH_Curve>();
-            points.AppendRange(circles, new Path(0));
-            points.AppendRange(wheel1, new Path(1));
-            return points;
+            var outlines = new GH_Structure<GH_Curve>();
+            outlines.AppendRange(circles, new Path(0));
+            outlines.AppendRange(movedWheels, new Path(1));
+            return outlines;
         }
 
         /// <summary>
@@ -218,22 +218,22 @@ namespace SelneRa.Tunnel_Shield
             // The two neighbouring joint lines are rotated by opposite angles about their own
             // start points, which tilts them toward each other.
             var splitDegrees = new List<double>() { segment.Degree, -segment.Degree };
-            var splitScaleDegrees = new List<int> { segment.Width, -segment.Width };
+            var splitOffsets = new List<int> { segment.Width, -segment.Width };
 
 
             // Reversing only swaps the offset distances, not the rotations. This mirrors which
             // side each curve is offset toward.
-            if (reverse) splitScaleDegrees.Reverse();
+            if (reverse) splitOffsets.Reverse();
 
             for (int i = 0; i < splitCurves.Count; i++)
             {
                 var radian = RhinoMath.ToRadians(splitDegrees[i]);
                 splitCurves[i].Transform(Transform.Rotation(radian, splitCurves[i].PointAtStart));
 
-                var CurveSeg = splitCurves[i].Offset(basic.BasePlane, splitScaleDegrees[i], 0.001, CurveOffsetCornerStyle.Sharp);
+                var offsetCurves = splitCurves[i].Offset(basic.BasePlane, splitOffsets[i], 0.001, CurveOffsetCornerStyle.Sharp);
 
                 // Only the first result of each offset is kept.
-                splitCurves[i] = CurveSeg[0];
+                splitCurves[i] = offsetCurves[0];
             }
 
             curves.get_Branch(0)[segment.ID - 1] = new GH_Curve(splitCurves[0]);
@@ -241,19 +241,19 @@ namespace SelneRa.Tunnel_Shield
 
             for (int i = 0; i < curves.get_Branch(0).Count; i++)
             {
-                var SCCurve = (GH_Curve)curves.get_Branch(0)[i];
-                var midPoint = SCCurve.Value.PointAtNormalizedLength(0.5);
+                var jointCurve = (GH_Curve)curves.get_Branch(0)[i];
+                var midPoint = jointCurve.Value.PointAtNormalizedLength(0.5);
                 // The curve is scaled by scale (2.0 from CreateMergeJoints) about its midpoint, so
                 // it extends past both ring circles and is sure to cross them.
                 var scaleTransform = Transform.Scale(midPoint, scale);
 
-                var scaledCurve = SCCurve.Value.DuplicateCurve();
+                var scaledCurve = jointCurve.Value.DuplicateCurve();
                 scaledCurve.Transform(scaleTransform);
 
                 // Takes the first intersection parameter with each circle in Circles branch 0.
                 // Indexing [0] throws if the scaled line misses any circle.
                 var intersectCircles =
-                    from GH_Curve ghcurve in basic.Circles.get_DataList(0)
+                    from ghcurve in basic.Circles.get_DataList(0)
                     let intersection = Intersection.CurveCurve(scaledCurve, ghcurve.Value, 0.01, 0.01)
                     let paraA = (from item in intersection select item.ParameterA).ToList()[0]
                     select paraA;
@@ -319,25 +319,23 @@ namespace SelneRa.Tunnel_Shield
             var parameters = new GH_Structure<GH_Number>();
 
             var lineRotationSums =
-                (from d in segment.Degrees.Select((d, i) => segment.Degrees.Take(i + 1).Sum())
-                 select d).ToList();
+                segment.Degrees.Select((d, i) => segment.Degrees.Take(i + 1).Sum()).ToList();
 
-            var eachDegree =
-                (from d in joint.RadialOffset.Select((d, i) => joint.RadialOffset.Take(i + 1).Sum() + basic.Radiuses[0])
-                 select d).ToList();
+            var radials =
+                joint.RadialOffset.Select((d, i) => joint.RadialOffset.Take(i + 1).Sum() + basic.Radiuses[0]).ToList();
 
 
-            for (int k = 0; k < eachDegree.Count; k++)
+            for (int k = 0; k < radials.Count; k++)
             {
                 var parameter = new List<GH_Number>();
-                var arc = new Circle(basic.BasePlane, eachDegree[k]).ToNurbsCurve();
+                var arc = new Circle(basic.BasePlane, radials[k]).ToNurbsCurve();
                 foreach (var sum in lineRotationSums)
                 {
-                    var dist = RhinoMath.ToRadians(sum);
+                    var radian = RhinoMath.ToRadians(sum);
                     // Length along the circle is turned into a curve parameter. Rows follow the
                     // cumulative radii and columns follow the cumulative joint angles. A failed
                     // lookup is not checked.
-                    arc.LengthParameter(dist * eachDegree[k], out var paraArc);
+                    arc.LengthParameter(radian * radials[k], out var paraArc);
                     parameter.Add(new GH_Number(paraArc));
                 }
                 parameters.AppendRange(parameter, new Path(k));
