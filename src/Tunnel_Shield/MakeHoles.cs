@@ -16,7 +16,7 @@ namespace SelneRa.Tunnel_Shield
         /// </summary>
         /// <param name="basic">环板</param>
         /// <param name="holes">螺栓和手孔参数合集</param>
-        internal static GH_Structure<GH_Curve> GetVectorsAndAxis(Basic basic, Segment segments, Holes holes, Parts parts, out GH_Structure<GH_Vector> tangentVectors, out GH_Structure<GH_Vector> radialVectors, out GH_Structure<GH_Vector> verticalVectors, out GH_Structure<GH_Point> originsOfBoltsAxis)
+        internal static GH_Structure<GH_Curve> GetVectorsAndAxis(Basic basic, Segment segment, Holes holes, Parts parts, out GH_Structure<GH_Vector> tangentVectors, out GH_Structure<GH_Vector> radialVectors, out GH_Structure<GH_Vector> verticalVectors, out GH_Structure<GH_Point> originsOfBoltsAxis)
         {
             Plane basePlane = basic.BasePlane;
             double startDegree = parts.StartDegree;
@@ -24,12 +24,11 @@ namespace SelneRa.Tunnel_Shield
             Transform mirror = basic.Mirror;
             GH_Structure<GH_Curve> axisOfBolts = new GH_Structure<GH_Curve>();
             originsOfBoltsAxis = new GH_Structure<GH_Point>();
-            GH_Structure<GH_Point> originsOfBoltsAxis1 = new GH_Structure<GH_Point>();
             verticalVectors = new GH_Structure<GH_Vector>();
             tangentVectors = new GH_Structure<GH_Vector>();
             radialVectors = new GH_Structure<GH_Vector>();
             //每一片弧线分别进行多点
-            GH_Structure<GH_Curve> jointsCrvs = Origin.CreateMergeJoints(basic, segments);
+            GH_Structure<GH_Curve> jointsCrvs = Origin.CreateMergeJoints(basic, segment);
             List<Curve> axisCrvs = new List<Curve>();
             foreach (var item in jointsCrvs.Branches)
             {
@@ -74,7 +73,7 @@ namespace SelneRa.Tunnel_Shield
             // the mirrored side on {1,1}.
             for (int i = 0; i < 2; i++)
             {
-                List<Point3d> Pts = axisCrvs.Select(crv =>
+                List<Point3d> jointPts = axisCrvs.Select(crv =>
                 {
                     crv.ClosestPoints(movedCircle, out Point3d ptOnCrv, out Point3d closestPt);
                     return closestPt;
@@ -83,15 +82,15 @@ namespace SelneRa.Tunnel_Shield
                 // Each joint bolt is oriented by the tangent of the shifted circle at its own
                 // point. Passing one vector per point also makes GetCrvsOfBolt use the joint
                 // parameter lists (index 1).
-                List<Vector3d> vectors = Pts.Select(pt =>
+                List<Vector3d> vectors = jointPts.Select(pt =>
                 {
                     movedCircle.ClosestPoint(pt, out double t);
                     return movedCircle.TangentAt(t);
                 }).ToList();
 
-                List<GH_Curve> curvesOfFlug = GetCrvsOfBolt(Pts, newBasePlane, movesOfBolts.get_DataList(1), vectors, holes, out List<GH_Point> flugCenters);
-                axisOfBolts.AppendRange(curvesOfFlug, new GH_Path(1, i));
-                originsOfBoltsAxis.AppendRange(flugCenters, new GH_Path(1, i));
+                List<GH_Curve> curvesOfJointBolts = GetCrvsOfBolt(jointPts, newBasePlane, movesOfBolts.get_DataList(1), vectors, holes, out List<GH_Point> jointBoltCenters);
+                axisOfBolts.AppendRange(curvesOfJointBolts, new GH_Path(1, i));
+                originsOfBoltsAxis.AppendRange(jointBoltCenters, new GH_Path(1, i));
 
                 // The mirror is applied after the pass, so pass 0 always works on the unmirrored
                 // geometry.
@@ -110,10 +109,10 @@ namespace SelneRa.Tunnel_Shield
                     // 添加分支
                     GH_Path newpath = AppendBranch(path, i);
                     // 计算切向量
-                    var tangendVector = new List<GH_Vector>();
-                    tangendVector.Add(new GH_Vector(curves[i].Value.TangentAtStart));
-                    tangendVector.Add(new GH_Vector(curves[i].Value.TangentAtEnd));
-                    tangentVectors.AppendRange(tangendVector, newpath);
+                    var tangentVector = new List<GH_Vector>();
+                    tangentVector.Add(new GH_Vector(curves[i].Value.TangentAtStart));
+                    tangentVector.Add(new GH_Vector(curves[i].Value.TangentAtEnd));
+                    tangentVectors.AppendRange(tangentVector, newpath);
 
                     var radialVector = new List<GH_Vector>();
                     // Radial vectors point from each curve end toward its bolt centre and are unit
@@ -143,13 +142,6 @@ namespace SelneRa.Tunnel_Shield
                         }
                         else
                         {
-                            Curve movedCircleMirr = movedCircle.DuplicateCurve();
-                            movedCircleMirr.Transform(mirror);
-                            var circleTotal = path.get_Dimension(1) == 0 ? movedCircle : movedCircleMirr;
-                            axisCrvs[i].ClosestPoints(movedCircle, out Point3d ptOnCrv, out Point3d closestPt);
-                            movedCircle.ClosestPoint(closestPt, out double t);
-                            var tangentOnShrinkdowncircle = movedCircle.TangentAt(t);
-
                             // Joint bolts always use the base plane Z axis as their vertical
                             // direction.
                             verticalVectors.Append(new GH_Vector(basePlane.ZAxis), newpath);
@@ -166,11 +158,9 @@ namespace SelneRa.Tunnel_Shield
         /// </summary>
         internal static GH_Structure<GH_Point> GetEdgePtsOfHandholes(Basic basic, Holes holes, GH_Structure<GH_Curve> axisOfBolts, GH_Structure<GH_Vector> tangentVectors, GH_Structure<GH_Vector> radialVectors, GH_Structure<GH_Vector> verticalVectors)
         {
-            Brep loop = Origin.CreateLoop(basic);
             GH_Structure<GH_Number> distancesOfHandhole = holes.DistancesOfHandhole;
             GH_Structure<GH_Number> lengthOfHandhole = holes.LengthOfHandhole;
             GH_Structure<GH_Point> edgePts = new GH_Structure<GH_Point>();
-            GH_Structure<GH_Brep> profileOfHandholes = new GH_Structure<GH_Brep>();
             foreach (var path in axisOfBolts.Paths)
             {
                 var curves = axisOfBolts.get_DataList(path);
@@ -215,7 +205,7 @@ namespace SelneRa.Tunnel_Shield
             List<Plane> planesOfBolts = GetPlaneOfBolts(pts, plane, values, vectors);
             centers = planesOfBolts.Select(p => new GH_Point(p.Origin)).ToList();
             List<NurbsCurve> circles = planesOfBolts.Select(p => new Circle(p, radius).ToNurbsCurve()).ToList();
-            List<Vector3d> parameters = pts.Select((p, i) =>
+            List<Vector3d> tanVectors = pts.Select((p, i) =>
             {
                 circles[i].ClosestPoint(p, out double t);
                 // The tangent is scaled by the hand-hole distance. The circle is later cut at pt ±
@@ -227,18 +217,16 @@ namespace SelneRa.Tunnel_Shield
             return pts.Select((pt, i) =>
             {
                 //首先在能看到的圆上分割，长身体两边
-                var parms = GetSplitParams(circles[i], pt, parameters[i]);
-                double t1 = parms.t1;
-                double t2 = parms.t2;
+                var (t1, t2) = GetSplitParams(circles[i], pt, tanVectors[i]);
                 // Of the pieces returned by Split, only the first is kept.
                 var curve = circles[i].Split(new[] { t1, t2 }).First();
                 return new GH_Curve(curve);
             }).ToList();
         }
-        private static (double t1, double t2) GetSplitParams(Curve circle, Point3d pt, Vector3d parameter)
+        private static (double t1, double t2) GetSplitParams(Curve circle, Point3d pt, Vector3d tanVector)
         {
-            var pt1 = pt + parameter;
-            var pt2 = pt - parameter;
+            var pt1 = pt + tanVector;
+            var pt2 = pt - tanVector;
 
             circle.ClosestPoint(pt1, out double t1);
             circle.ClosestPoint(pt2, out double t2);
@@ -350,9 +338,6 @@ namespace SelneRa.Tunnel_Shield
             var processPoint = new Func<Point3d, (Point3d Pt, Curve Tangent)>(pt =>
             {
                 Point3d tangencyPt = GetTangentPoint(pt, center, radius, tangentVector, centerToMid);
-
-                // 投影到圆周
-                circleCurve.ClosestPoint(tangencyPt, out double t);
 
                 // 创建切线
                 Curve tangent = CreateTangent(pt, tangencyPt, 1.2);
