@@ -138,40 +138,34 @@ namespace SelneRa.Tunnel_Shield
             List<Brep> L_segments = new List<Brep>();
 
             // Bolt and handhole axes come out first. The three out trees hold the handhole
-            // direction vectors, which the edge-point step reuses. castingPts is not used after
+            // direction vectors, which the edge-point step reuses. boltCenters is not used after
             // this.
             GH_Structure<GH_Curve> axis = MakeHoles.GetVectorsAndAxis(
                 basic, segment,
                 holes, parts,
-                out GH_Structure<GH_Vector> vec_circLHandhole,
-                out GH_Structure<GH_Vector> vec_circShandhole,
-                out GH_Structure<GH_Vector> vec_axialHandhole,
-                out GH_Structure<GH_Point> castingPts);
+                out GH_Structure<GH_Vector> tangentVectors,
+                out GH_Structure<GH_Vector> radialVectors,
+                out GH_Structure<GH_Vector> verticalVectors,
+                out GH_Structure<GH_Point> boltCenters);
 
             // The edge points depend on the axes and all three vector trees from the call above,
             // so this call has to come after it.
             GH_Structure<GH_Point> edgePts = MakeHoles.GetEdgePtsOfHandholes(
                 basic, holes,
                 axis,
-                vec_circLHandhole, vec_circShandhole, vec_axialHandhole);
+                tangentVectors, radialVectors, verticalVectors);
 
-            // These aliases route results to outputs that do not match their labels. The
-            // B_segments output carries the handhole edge points, CircBolts carries the
-            // circumferential large-handhole vectors, and AxialBolts carries the axes.
-            GH_Structure< GH_Vector> vectors = vec_circLHandhole;
-            GH_Structure< GH_Curve> curves_axis = axis;
-            GH_Structure< GH_Point> ptsCasting = edgePts;
+            // The handhole profiles only use the tangent vectors, and they go to the Test output.
+            GH_Structure<GH_Brep> handholes = MakeHoles.GetProfileOfHandholes(holes, edgePts, tangentVectors, axis);
 
-            // The handhole profiles only use the large circumferential vectors, and they go to the
-            // Test output.
-            GH_Structure<GH_Brep> Breps = MakeHoles.GetProfileOfHandholes(holes, edgePts, vec_circLHandhole, axis);
-
+            // The outputs do not match their labels: B_segments carries the handhole edge points,
+            // CircBolts the bolt axes' tangent vectors, and AxialBolts the axes.
             DA.SetDataTree(0, K_segments);
             DA.SetDataList(1, L_segments);
-            DA.SetDataTree(2, ptsCasting);
-            DA.SetDataTree(3, vectors);
-            DA.SetDataTree(4, curves_axis);
-            DA.SetDataTree(5, Breps);
+            DA.SetDataTree(2, edgePts);
+            DA.SetDataTree(3, tangentVectors);
+            DA.SetDataTree(4, axis);
+            DA.SetDataTree(5, handholes);
         }
 
         protected override System.Drawing.Bitmap Icon => null;
