@@ -16,7 +16,7 @@ namespace SelneRa.Tunnel_Shield
         {
             var originalJoints = Origin.CreateMergeJoints(basic, segment);
             var joints = new GH_Structure<GH_Curve>();
-            var partiton = new GH_Structure<GH_Curve>();
+            var partition = new GH_Structure<GH_Curve>();
             // Every joint curve is appended twice under path {i}, where i is its index in its
             // source branch. Curves with the same index from different source branches share one
             // branch.
@@ -34,18 +34,17 @@ namespace SelneRa.Tunnel_Shield
                     // Rotates the branch right by one so that the last curve comes first. For
                     // [a,b,c] this gives [c,a,b]. An empty branch gives Skip(-1), which yields
                     // nothing, so the result stays empty.
-                    var reversed = original.Skip(original.Count - 1).Concat(original.Take(original.Count - 1))
+                    var rotated = original.Skip(original.Count - 1).Concat(original.Take(original.Count - 1))
                         .ToList();
-                    return new { Path = path, Branch = reversed };
+                    return new { Path = path, Branch = rotated };
                 })
-                .Where(ab => ab != null)
                 .ToList();
 
             // mutate
             joints = new GH_Structure<GH_Curve>();
             pathData.ForEach(b => joints.AppendRange(b.Branch, b.Path));
 
-            //partiton
+            //partition
             foreach (var path in joints.Paths)
             {
                 var jointsData = joints.Branch(path).Cast<GH_Curve>().ToList();
@@ -61,13 +60,13 @@ namespace SelneRa.Tunnel_Shield
                     .ForEach(g =>
                     {
                         var newPath = new GH_Path(mainIndex, g.Key);
-                        partiton.AppendRange(g.Select(x => x.Curve), newPath);
+                        partition.AppendRange(g.Select(x => x.Curve), newPath);
                     });
             }
 
             // Graft with mode None adds one level to each path, so {m, g} becomes {m, g, 0}.
-            partiton.Graft(GH_GraftMode.None);
-            return partiton;
+            partition.Graft(GH_GraftMode.None);
+            return partition;
         }
 
         internal static GH_Structure<GH_Curve> SplitJoints(Basic basic, Segment segment, Joint joint)
@@ -218,9 +217,9 @@ namespace SelneRa.Tunnel_Shield
         {
             foreach (var path in curves.Paths)
             {
-                var branchs = curves.Branch(path).OfType<GH_Curve>();
+                var branch = curves.Branch(path).OfType<GH_Curve>();
                 var crvs = new List<Curve>();
-                foreach (var item in branchs)
+                foreach (var item in branch)
                 {
                     crvs.Add(item.Value);
                 }
