@@ -114,7 +114,7 @@ namespace SelneRa.Tunnel_Shield
         /// <returns></returns>
         internal static List<Brep> CreateBreps(Basic basic, Segment segment)
         {
-            var enBreps = new List<Brep>();
+            var cuttingBreps = new List<Brep>();
 
             var basicBrep = CreateLoop(basic);
             var joints = CreateMergeJoints(basic, segment);
@@ -131,12 +131,12 @@ namespace SelneRa.Tunnel_Shield
                 var cs = new List<Curve>() { a.Value, b.Value };
 
                 var brep = Brep.CreateFromLoft(cs, Point3d.Unset, Point3d.Unset, LoftType.Normal, false)[0];
-                enBreps.Add(brep);
+                cuttingBreps.Add(brep);
             }
 
             // Splitting by all joint surfaces at once gives one piece per segment. The pieces come
             // back open where they were cut, so each one is capped below.
-            var split = basicBrep.Split(enBreps, 0.001).ToList();
+            var split = basicBrep.Split(cuttingBreps, 0.001).ToList();
 
             var segments = new List<Brep>();
             var distances = new List<double>();
